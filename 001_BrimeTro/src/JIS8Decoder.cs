@@ -37,11 +37,11 @@ namespace BrimeTro
                 dictionary[CharTableCode.Katakana] = new KatakanaTable();
 
                 // G0 / G1
-                dictionary[CharTableCode.JIS_X_0208_1983] = new KanjiTable();
-                dictionary[CharTableCode.JIS_X_0208_1990] = new KanjiTable();
-                dictionary[CharTableCode.Alphanumeric_OtherMode] = new EisuuTable();
-                dictionary[CharTableCode.Hiragana_OtherMode] = new HiraganaTable();
-                dictionary[CharTableCode.Katakana_OtherMode] = new KatakanaTable();
+                dictionary[CharTableCode.JISCompatibleKanji1] = new KanjiTable();
+                dictionary[CharTableCode.JISCompatibleKanji2] = new KanjiTable();
+                dictionary[CharTableCode.ProportionalEisuu] = new EisuuTable();
+                dictionary[CharTableCode.ProportionalHiragana] = new HiraganaTable();
+                dictionary[CharTableCode.ProportionalKatakana] = new KatakanaTable();
             }
 
             /// <summary>
@@ -98,10 +98,10 @@ namespace BrimeTro
         internal class KanjiTable : CharTable
         {
             /// <summary>
-            /// Code page 20932 is EUC-JP, which needs both bytes of a pair to have the high bit
-            /// set.
+            /// Code page 51932 is EUC-JP, which needs both bytes of a pair to have the high bit
+            /// set; both .NET Framework and Mono serve it.
             /// </summary>
-            private readonly Encoding encEncoding = Encoding.GetEncoding(20932);
+            private readonly Encoding encEncoding = Encoding.GetEncoding(51932);
             private byte[] buf = new byte[2];
 
             internal override void ProcessInput(byte b)

@@ -2,7 +2,6 @@ using System;
 using System.IO.Compression;
 using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.UI;
-using dvbviewer;
 using System.IO;               // テキストファイルの読込みとか削除とか 2005/09/26 付加
 using System.Xml.XPath;        // 2005/09/27 付加
 

@@ -6,9 +6,6 @@ using Microsoft.MediaCenter.Hosting;
 
 using Microsoft.MediaCenter.TV;
 using Microsoft.MediaCenter.TV.Scheduling;
-using Microsoft.MediaCenter.TV.Recording;
-using Microsoft.MediaCenter.TV.Capture;
-using Microsoft.MediaCenter.TV.Channels;
 using Microsoft.Win32;
 using System.Threading;
 
