@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using BrimeTro;
 using Microsoft.MediaCenter.UI;
 using Microsoft.Win32;
 using Xunit;
@@ -9,6 +14,38 @@ namespace AddIns.Tests
         public BrimeTroTests()
         {
             TestRegistry.Reset();
+        }
+
+        /// <summary>
+        /// An open device: its values are the tuners' status strings, Tuner1 first.
+        /// </summary>
+        private static void AddDevice(string device, params string[] tuners)
+        {
+            object[] values = new object[tuners.Length * 2];
+            for (int i = 0; i < tuners.Length; i++)
+            {
+                values[2 * i] = "Tuner" + (i + 1);
+                values[2 * i + 1] = tuners[i];
+            }
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.Information + @"\" + device, values);
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.Information + @"\" + device + @"\setting",
+                "SensitivitySetting_S", "0,10,20,30", "SensitivitySetting_T", "0,5,20,30");
+        }
+
+        private static void AddTwoDevices()
+        {
+            AddDevice("device1",
+                "ISDB-S Frequency=11727480 CN=5.5BER=0 PGNUMBER=101",
+                "ISDB-T Frequency=117142 CN=15.0BER=0",
+                "ISDB-S Frequency=12651000 CN=25.0BER=0 PGNUMBER=300",
+                "ISDB-T Frequency=473142 CN=40.0BER=0",
+                "ISDB-T Frequency=12345 CN=10.0BER=0");
+            AddDevice("device2", "ISDB-T Frequency=93142 CN=20.0BER=0");
+        }
+
+        private static string[] Titles(SettingApplication setting)
+        {
+            return setting.MailList.Cast<MailItem>().Select(item => item.Title).ToArray();
         }
 
         [Fact]
@@ -23,6 +60,103 @@ namespace AddIns.Tests
             foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook", "Count_Down_Sec" })
                 Assert.Equal(0, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
             Assert.Equal(1, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, "Count_Down"));
+        }
+
+        [Fact]
+        public void TunerListShowsEachKnownChannelWithItsLevel()
+        {
+            AddTwoDevices();
+            var setting = TestRegistry.LaunchBrimeTro();
+
+            setting.function1_action();
+            string[] first = Titles(setting);
+            setting.function1_action();
+            Assert.Equal(first, Titles(setting));
+            if (first.Length == 1)
+                setting.showNext();
+
+            var items = setting.MailList.Cast<MailItem>().ToList();
+            Assert.Equal(new[] { "チューナー 1", "チューナー 2", "チューナー 3", "チューナー 4" },
+                items.Select(item => item.TunerName));
+            Assert.Equal(new[] { "BS-1 CH 101 13 5.5", "CATV C14 33 15", "CS-ND20 CH 300 46 25", "UHF 13 55 40" },
+                items.Select(item => item.Title + " " + item.CN + " " + item.CurCN).OrderBy(text => text));
+            Assert.False(setting.MailEmpty);
+
+            setting.showNext();
+            Assert.Equal(new[] { "CATV 1" }, Titles(setting));
+        }
+
+        [Fact]
+        public void DeviceNavigationCyclesTheOpenDevices()
+        {
+            var setting = TestRegistry.LaunchBrimeTro();
+            setting.showNext();
+            Assert.Equal("デバイスが、接続されていません", setting.DeviceNumber);
+            Assert.True(setting.MailEmpty);
+
+            AddTwoDevices();
+            setting.function1_action();
+            string[] first = Titles(setting);
+            Assert.Equal("デバイス 1", setting.DeviceNumber);
+
+            setting.showNext();
+            string[] second = Titles(setting);
+            Assert.Equal("デバイス 2", setting.DeviceNumber);
+            Assert.NotEqual(first, second);
+            setting.showNext();
+            Assert.Equal(first, Titles(setting));
+            setting.showPrev();
+            Assert.Equal(second, Titles(setting));
+
+            // This call rechecks the device count: it changed, so the first device is selected.
+            AddDevice("device3", "ISDB-T Frequency=99142 CN=20.0BER=0");
+            setting.function1_action();
+            Assert.Equal("デバイス 1", setting.DeviceNumber);
+        }
+
+        [Fact]
+        public void SelectShowsTheItem()
+        {
+            AddDevice("device1", "ISDB-S Frequency=11727480 CN=5.5BER=0 PGNUMBER=101");
+            var setting = TestRegistry.LaunchBrimeTro();
+            setting.function1_action();
+            Assert.Equal("", setting.SelectedTitle);
+
+            ((MailItem)setting.MailList[0]).Select();
+
+            Assert.Equal("BS-1 CH 101", setting.SelectedTitle);
+            Assert.Equal("BS-1 CH 101", setting.SelectedBody);
+        }
+
+        [Fact]
+        public void DeleteMailAnsweredOkRemovesTheSelectedItemAndCancelKeepsIt()
+        {
+            AddDevice("device1",
+                "ISDB-S Frequency=11727480 CN=5.5BER=0 PGNUMBER=101",
+                "ISDB-T Frequency=93142 CN=20.0BER=0");
+            var setting = TestRegistry.LaunchBrimeTro();
+            setting.function1_action();
+            MailItem catv = setting.MailList.Cast<MailItem>().Single(item => item.Title == "CATV 1");
+            catv.Select();
+
+            Console.SetIn(new StringReader("Cancel\n"));
+            setting.DeleteMail();
+            Assert.Equal(2, setting.MailList.Count);
+            Assert.Null(Registry.LocalMachine.OpenSubKey(TestRegistry.Information + @"\Tuner2"));
+
+            Console.SetIn(new StringReader("Ok\n"));
+            setting.DeleteMail();
+            Assert.Equal(new[] { "BS-1 CH 101" }, Titles(setting));
+            Assert.Equal("BS-1 CH 101", setting.SelectedTitle);
+
+            // The item's value name, Tuner2, names both the subkey and the value. Mono writes the
+            // empty byte array to the key's file but can't read it back, so the file is read.
+            string file = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"),
+                "LocalMachine", "software", "calrebex", "information", "tuner2", "values.xml");
+            XElement value = XDocument.Load(file).Root.Elements("value").Single();
+            Assert.Equal("Tuner2", (string)value.Attribute("name"));
+            Assert.Equal("bytearray", (string)value.Attribute("type"));
+            Assert.Equal("", value.Value);
         }
     }
 }

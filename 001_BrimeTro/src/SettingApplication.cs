@@ -859,6 +859,9 @@ namespace BrimeTro
                     // realDevIndex counts only open devices, so currentDeviceID refers to the n-th
                     // open device rather than the n-th subkey.
                     realDevIndex = 0;
+                    // Counted before rkTop is opened: under Mono, countDeviceNum closing its key
+                    // of the same path would close rkTop too.
+                    uint deviceNum = countDeviceNum();
                 
                     using( RegistryKey rkTop = 
                           Microsoft.Win32.Registry.LocalMachine.OpenSubKey(this.regKeyName))
@@ -873,10 +876,10 @@ namespace BrimeTro
                         { 
                             // When the number of open devices changed, the selection goes back to
                             // the first device so currentDeviceID stays in range.
-                            if(countDeviceNum() != totalDeviceNum)
+                            if(deviceNum != totalDeviceNum)
                             {
                                 currentDeviceID = 0;
-                                totalDeviceNum = countDeviceNum();
+                                totalDeviceNum = deviceNum;
                             }
                         }
 
@@ -986,11 +989,11 @@ namespace BrimeTro
                                             "BS-17", "BS-19", "BS-21", "BS-23",
                                             "CS-ND2", "CS-ND4", "CS-ND6", "CS-ND8", 
                                             "CS-ND10", "CS-ND12", "CS-ND14", "CS-ND16", 
-                                            "CS-ND18", "CS-ND2", "CS-ND20", "CS-ND22", 
+                                            "CS-ND18", "CS-ND20", "CS-ND22", 
                                             "CS-ND24"};
                                         
                                         int[] channelFreqJP = { 93142, 99142, 105142, 111142,
-                                          123142, 129142, 135142, 141142,
+                                          117142, 123142, 129142, 135142, 141142,
                                           147142, 153142, 159142, 167142, 173142,
                                           179142, 185142, 191142, 195142, 201142,
                                           207142, 213142, 219142, 225142, 231142,
@@ -1146,13 +1149,13 @@ namespace BrimeTro
                                             channelIndex = 0;
                                             foreach (int eachFreq in BS_channelFreq)
                                             {
-                                              channelIndex++;
                                               if(eachFreq == channelFreq)
                                               {
                                                  parseStatus = 1;
                                                  strChannel = BS_channelName[channelIndex] ;   
                                                  break;
                                               }
+                                              channelIndex++;
                                             }
 
                                             indexStart = cipherStr.IndexOf("PGNUMBER=");
@@ -1198,13 +1201,13 @@ namespace BrimeTro
                                             channelIndex = 0;
                                             foreach (int eachFreq in channelFreqJP)
                                             {
-                                              channelIndex++;
                                               if(eachFreq == channelFreq)
                                               {
                                                  parseStatus = 1;
                                                  strChannel = CATV_channelName[channelIndex];   
                                                  break;
                                               }
+                                              channelIndex++;
                                             }
 
                                             if(strChannel.Equals(""))
