@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -157,6 +158,85 @@ namespace AddIns.Tests
             Assert.Equal("Tuner2", (string)value.Attribute("name"));
             Assert.Equal("bytearray", (string)value.Attribute("type"));
             Assert.Equal("", value.Value);
+        }
+
+        [Fact]
+        public void PowerListShowsEnabledDevicesAndKeepsTheirSwitchedState()
+        {
+            var setting = TestRegistry.LaunchBrimeTro();
+            Assert.Equal("デバイスが、接続されていません", setting.CurDeviceName);
+            Assert.Equal("", setting.SwtichName);
+
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb1", "DeviceName", "Tuner A", "DeviceEnable", 1, "LNBONOFF", 0);
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb2", "DeviceName", "Tuner B", "DeviceEnable", 1, "LNBONOFF", 1);
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb3", "DeviceName", "Tuner C", "DeviceEnable", 0, "LNBONOFF", 0);
+            setting = TestRegistry.LaunchBrimeTro();
+            Assert.Equal(2, setting.TotalDeviceNumber);
+            string first = setting.CurDeviceName;
+            var shown = new Dictionary<string, string>();
+            for (int i = 0; i < 2; i++)
+            {
+                shown[setting.CurDeviceName] = setting.SwtichName;
+                setting.ShowPWNextDevice();
+            }
+            Assert.Equal(new Dictionary<string, string> { { "Tuner A", "OFF" }, { "Tuner B", "ON" } }, shown);
+            Assert.Equal(first, setting.CurDeviceName);
+            setting.ShowPWPreviousDevice();
+            string last = setting.CurDeviceName;
+            Assert.NotEqual(first, last);
+
+            string switched = shown[last] == "ON" ? "OFF" : "ON";
+            setting.TurnONOff_LNB();
+            Assert.Equal(switched, setting.SwtichName);
+
+            // A changed device count reloads the list from the registry, as does the next launch.
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb3", "DeviceEnable", 1);
+            setting.checkDeviceNumberChanged();
+            Assert.Equal(3, setting.TotalDeviceNumber);
+            Assert.Equal(switched, SwitchOf(setting, last));
+            Assert.Equal(switched, SwitchOf(TestRegistry.LaunchBrimeTro(), last));
+        }
+
+        private static string SwitchOf(SettingApplication setting, string device)
+        {
+            for (int i = 0; i < setting.TotalDeviceNumber && setting.CurDeviceName != device; i++)
+                setting.ShowPWNextDevice();
+            Assert.Equal(device, setting.CurDeviceName);
+            return setting.SwtichName;
+        }
+
+        [Fact]
+        public void ScheduleEventSettingsSwitchAndAreStored()
+        {
+            var setting = TestRegistry.LaunchBrimeTro();
+            setting.function2_1_action();
+            setting.function2_2_action();
+            setting.function2_3_action();
+            Assert.Equal("地デジ2 BS2 110度CS2", setting.Function2_1_Action_Label + " "
+                + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label);
+            foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook" })
+                Assert.Equal(1, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
+
+            foreach (int seconds in new[] { 20, 40, 60, 0, 20 })
+            {
+                setting.function2_4_action();
+                Assert.Equal(seconds.ToString(), setting.Function2_4_Action_Label);
+                Assert.Equal(seconds, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, "Count_Down_Sec"));
+                Assert.Equal(1, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, "Count_Down"));
+            }
+
+            setting = TestRegistry.LaunchBrimeTro();
+            Assert.Equal("地デジ2 BS2 110度CS2 20", setting.Function2_1_Action_Label + " "
+                + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label + " "
+                + setting.Function2_4_Action_Label);
+
+            setting.function2_1_action();
+            setting.function2_2_action();
+            setting.function2_3_action();
+            Assert.Equal("地デジ1 BS1 110度CS1", setting.Function2_1_Action_Label + " "
+                + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label);
+            foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook" })
+                Assert.Equal(0, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
         }
     }
 }

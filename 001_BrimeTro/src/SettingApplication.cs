@@ -199,9 +199,9 @@ namespace BrimeTro
                             if(tmpKey != null)
                             { 
                                 if(p.lnbONOFF == true)
-                                    tmpKey.SetValue("LNbONOFF", 1); 
+                                    tmpKey.SetValue("LNBONOFF", 1); 
                                 else
-                                    tmpKey.SetValue("LNbONOFF", 0);
+                                    tmpKey.SetValue("LNBONOFF", 0);
                             }
                        }
                     }
