@@ -205,17 +205,26 @@ namespace AddIns.Tests
             return setting.SwtichName;
         }
 
+        /// <summary>
+        /// Switches the first three schedule-event settings, checks the value each stores and
+        /// returns their labels.
+        /// </summary>
+        private static string SwitchScheduleEvents(SettingApplication setting, int stored)
+        {
+            setting.function2_1_action();
+            setting.function2_2_action();
+            setting.function2_3_action();
+            foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook" })
+                Assert.Equal(stored, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
+            return setting.Function2_1_Action_Label + " " + setting.Function2_2_Action_Label + " "
+                + setting.Function2_3_Action_Label;
+        }
+
         [Fact]
         public void ScheduleEventSettingsSwitchAndAreStored()
         {
             var setting = TestRegistry.LaunchBrimeTro();
-            setting.function2_1_action();
-            setting.function2_2_action();
-            setting.function2_3_action();
-            Assert.Equal("地デジ2 BS2 110度CS2", setting.Function2_1_Action_Label + " "
-                + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label);
-            foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook" })
-                Assert.Equal(1, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
+            Assert.Equal("地デジ2 BS2 110度CS2", SwitchScheduleEvents(setting, 1));
 
             foreach (int seconds in new[] { 20, 40, 60, 0, 20 })
             {
@@ -229,14 +238,7 @@ namespace AddIns.Tests
             Assert.Equal("地デジ2 BS2 110度CS2 20", setting.Function2_1_Action_Label + " "
                 + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label + " "
                 + setting.Function2_4_Action_Label);
-
-            setting.function2_1_action();
-            setting.function2_2_action();
-            setting.function2_3_action();
-            Assert.Equal("地デジ1 BS1 110度CS1", setting.Function2_1_Action_Label + " "
-                + setting.Function2_2_Action_Label + " " + setting.Function2_3_Action_Label);
-            foreach (string name in new[] { "Auto_Hibernate_Sleep", "Hibernate_Sleep", "KeyHook" })
-                Assert.Equal(0, TestRegistry.Get(Registry.CurrentUser, TestRegistry.ScheduleEvent, name));
+            Assert.Equal("地デジ1 BS1 110度CS1", SwitchScheduleEvents(setting, 0));
         }
     }
 }

@@ -26,7 +26,10 @@ namespace AddIns.Tests
         public void Dispose()
         {
             if (monitor != null)
+            {
                 monitor.Abort();
+                monitor.Join();
+            }
             Environment.SetEnvironmentVariable("MEDIACENTER_SCHEDULE", null);
             File.Delete(schedule);
         }
