@@ -37,7 +37,7 @@ namespace AddIns.Tests
         [Fact]
         public void InTvModeMirrorsEventsInStateOneAndRewritesThemWhenTheirStateChanges()
         {
-            TestRegistry.Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\CheckPlugIn", "check", TvMode);
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.CheckPlugIn, "check", TvMode);
             StartMonitor();
 
             RegistryKey events = WaitForEvents(key => key.GetValue("1") != null);
@@ -52,13 +52,13 @@ namespace AddIns.Tests
         [Fact]
         public void OutOfTvModeWritesNothingUntilTvModeStarts()
         {
-            TestRegistry.Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\CheckPlugIn", "check", "{00000000-0000-0000-0000-000000000000}");
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.CheckPlugIn, "check", "{00000000-0000-0000-0000-000000000000}");
             StartMonitor();
 
             Thread.Sleep(1500);
             Assert.Empty(WaitForEvents(key => true).GetValueNames());
 
-            TestRegistry.Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\CheckPlugIn", "check", TvMode);
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.CheckPlugIn, "check", TvMode);
             Assert.Equal("1" + Entry, WaitForEvents(key => key.GetValue("1") != null).GetValue("1"));
         }
 

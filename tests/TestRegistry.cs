@@ -14,6 +14,7 @@ namespace AddIns.Tests
         internal const string Information = @"SOFTWARE\CALREBEX\Information";
         internal const string LNBPower = @"SOFTWARE\CALREBEX\LNBPower";
         internal const string ScheduleEvent = @"SOFTWARE\CALREBEX\ScheduleEvent";
+        internal const string CheckPlugIn = @"SOFTWARE\Microsoft\CheckPlugIn";
 
         /// <summary>
         /// Clears the keys of both add-ins, and leaves the LNBPower key without devices.
@@ -21,7 +22,7 @@ namespace AddIns.Tests
         internal static void Reset()
         {
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\CALREBEX", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\CheckPlugIn", false);
+            Registry.LocalMachine.DeleteSubKeyTree(CheckPlugIn, false);
             Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\CALREBEX", false);
             Registry.LocalMachine.CreateSubKey(LNBPower).Close();
         }
