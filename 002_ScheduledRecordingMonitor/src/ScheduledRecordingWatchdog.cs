@@ -131,7 +131,7 @@ namespace ScheduledRecordingMonitor
                                             String sValue = String.Format("{0}_{1}_{2}", nIntState, ev.StartTime.ToFileTimeUtc(), ev.EndTime.ToFileTimeUtc());
                                             reg.SetValue(key, sValue);
 
-                                            Registry.LocalMachine.Flush();
+                                            reg.Flush();
                                         }
                                     }
                                     else
@@ -141,7 +141,7 @@ namespace ScheduledRecordingMonitor
                                         String sValue = String.Format("{0}_{1}_{2}", nIntState, ev.StartTime.ToFileTimeUtc(), ev.EndTime.ToFileTimeUtc());
                                         reg.SetValue(key, sValue);
 
-                                        Registry.LocalMachine.Flush();
+                                        reg.Flush();
                                     }
                                 }
 
@@ -156,6 +156,8 @@ namespace ScheduledRecordingMonitor
                 }
             }
 
+            if (reg != null)
+                reg.Close();
         }
 
     }
