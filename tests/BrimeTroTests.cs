@@ -40,7 +40,12 @@ namespace AddIns.Tests
                 "ISDB-T Frequency=117142 CN=15.0BER=0",
                 "ISDB-S Frequency=12651000 CN=25.0BER=0 PGNUMBER=300",
                 "ISDB-T Frequency=473142 CN=40.0BER=0",
-                "ISDB-T Frequency=12345 CN=10.0BER=0");
+                "ISDB-T Frequency=12345 CN=10.0BER=0",
+                "ISDB-T Frequency=99142 BER=0",
+                "ISDB-T CN=10.0BER=0");
+            // The last two statuses, one without its CN part and one without its Frequency part,
+            // and a value that is not a string are not listed.
+            TestRegistry.Set(Registry.LocalMachine, TestRegistry.Information + @"\device1", "Tuner8", 8);
             AddDevice("device2", "ISDB-T Frequency=93142 CN=20.0BER=0");
         }
 
@@ -130,7 +135,7 @@ namespace AddIns.Tests
         }
 
         [Fact]
-        public void DeleteMailAnsweredOkRemovesTheSelectedItemAndCancelKeepsIt()
+        public void DeleteMailAnsweredOkRemovesTheSelectedItemAndCancelOrATimeoutKeepsIt()
         {
             AddDevice("device1",
                 "ISDB-S Frequency=11727480 CN=5.5BER=0 PGNUMBER=101",
@@ -140,9 +145,12 @@ namespace AddIns.Tests
             MailItem catv = setting.MailList.Cast<MailItem>().Single(item => item.Title == "CATV 1");
             catv.Select();
 
-            Console.SetIn(new StringReader("Cancel\n"));
-            setting.DeleteMail();
-            Assert.Equal(2, setting.MailList.Count);
+            foreach (string answer in new[] { "Cancel\n", "" })
+            {
+                Console.SetIn(new StringReader(answer));
+                setting.DeleteMail();
+                Assert.Equal(2, setting.MailList.Count);
+            }
             Assert.Null(Registry.LocalMachine.OpenSubKey(TestRegistry.Information + @"\Tuner2"));
 
             Console.SetIn(new StringReader("Ok\n"));
@@ -166,6 +174,8 @@ namespace AddIns.Tests
             var setting = TestRegistry.LaunchBrimeTro();
             Assert.Equal("デバイスが、接続されていません", setting.CurDeviceName);
             Assert.Equal("", setting.SwtichName);
+            Registry.LocalMachine.DeleteSubKeyTree(TestRegistry.LNBPower);
+            Assert.Equal(0, TestRegistry.LaunchBrimeTro().TotalDeviceNumber);
 
             TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb1", "DeviceName", "Tuner A", "DeviceEnable", 1, "LNBONOFF", 0);
             TestRegistry.Set(Registry.LocalMachine, TestRegistry.LNBPower + @"\lnb2", "DeviceName", "Tuner B", "DeviceEnable", 1, "LNBONOFF", 1);

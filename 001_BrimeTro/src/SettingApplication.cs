@@ -94,6 +94,9 @@ namespace BrimeTro
             using (RegistryKey rkTop = 
                    Registry.LocalMachine.OpenSubKey(this.regKeyName_LNB))
             {
+                if(rkTop == null)
+                    return 0;
+
                 foreach (string strSubKey in rkTop.GetSubKeyNames())
                 {
                     if(strSubKey != null)
@@ -136,6 +139,9 @@ namespace BrimeTro
             using(RegistryKey rkTop = 
                   Registry.LocalMachine.OpenSubKey(this.regKeyName_LNB))
             {
+                if(rkTop == null)
+                    return;
+
                 foreach(string strSubKey in rkTop.GetSubKeyNames())
                 {
                     if(strSubKey != null)
@@ -493,7 +499,7 @@ namespace BrimeTro
                 } );
 
 
-            if(DialogResult.Cancel == dialogResult)
+            if(DialogResult.Ok != dialogResult)
                 return;
             
             // Deletion only proceeds when the selected item is still in the list.
@@ -556,6 +562,7 @@ namespace BrimeTro
 			               this.regKeyName_Function2);
  
             writekey.SetValue("Auto_Hibernate_Sleep", this.function2_1_flag);
+            writekey.Close();
 
             
         }
@@ -574,6 +581,7 @@ namespace BrimeTro
 			               this.regKeyName_Function2);
  
             writekey.SetValue("Hibernate_Sleep", this.function2_2_flag);
+            writekey.Close();
 
 
         }
@@ -592,6 +600,7 @@ namespace BrimeTro
 			               this.regKeyName_Function2);
  
             writekey.SetValue("KeyHook", this.function2_3_flag);
+            writekey.Close();
 
         }
         public void function2_4_action()
@@ -613,6 +622,7 @@ namespace BrimeTro
             writekey.SetValue("Count_Down_Sec", this.function2_4_flag);
             // Count_Down is written as 1 together with every new countdown value.
             writekey.SetValue("Count_Down", 1);
+            writekey.Close();
         }
 
         internal void SelectMail(MailItem mail)
@@ -777,6 +787,8 @@ namespace BrimeTro
                     writekey.SetValue("Count_Down", 1);
                     this.function2_4_flag = 0;
                 }
+
+                writekey.Close();
             }
             catch(IOException )
             {
@@ -920,7 +932,7 @@ namespace BrimeTro
                                     // 45, 60.
                                     foreach (string s in scope.Split(sep.ToCharArray()))
                                     {
-                                        if(BS_count < 4)
+                                        if(BS_count < 3)
                                         {
                                             BS_count++;
                                             double d = System.Convert.ToDouble(s);
@@ -937,7 +949,7 @@ namespace BrimeTro
 
                                     foreach (string s in scope.Split(sep.ToCharArray()))
                                     {
-                                        if(CS_count < 4)
+                                        if(CS_count < 3)
                                         {
                                             CS_count++;
                                             double d = System.Convert.ToDouble(s);
@@ -955,8 +967,9 @@ namespace BrimeTro
                                     byte[] cipherBuf = 
                                         tmpKey.GetValue(sName,null) as byte[];
 
+                                    // A value that is not a string reads as empty and is not listed.
                                     string cipherStr =
-                                        tmpKey.GetValue(sName) as string;
+                                        tmpKey.GetValue(sName) as string ?? "";
 
 
                            
@@ -1058,6 +1071,9 @@ namespace BrimeTro
                                         {
                                             indexStart = cipherStr.IndexOf("CN=");
                                             indexEnd   = cipherStr.IndexOf("BER");
+                                            // -1 until both markers are found, so a missing CN
+                                            // part gives level 0.
+                                            indexLen = -1;
 
                                             if(indexStart >= 0 && indexEnd >= 0 && 
                                                indexEnd > indexStart)
@@ -1087,7 +1103,7 @@ namespace BrimeTro
 
                                             indexStart = cipherStr.IndexOf("Frequency=");
                                             indexEnd   = cipherStr.IndexOf("CN=");
-                                            indexLen = indexEnd-indexStart-3;
+                                            indexLen = -1;
 
                                             if(indexStart >= 0 && indexEnd >= 0 &&
                                                indexEnd > indexStart)
@@ -1164,7 +1180,7 @@ namespace BrimeTro
                                             // program number.
                                             indexLen = cipherStr.Length - (indexStart + 9);
 
-                                            if(indexLen >= 0)
+                                            if(indexStart >= 0)
                                             { 
                                                 indexStr = 
                                    cipherStr.Substring(indexStart + 9, indexLen);

@@ -56,6 +56,7 @@ namespace Microsoft.MediaCenter
     {
         Ok = 1,
         Cancel = 2,
+        Timeout,
     }
 
     public delegate void DialogClosedCallback(DialogResult result);
@@ -64,7 +65,8 @@ namespace Microsoft.MediaCenter
     {
         /// <summary>
         /// Shows the dialog on the console and takes the answer, a button's name, from the
-        /// console's input. The timeout, modality and image are not used here.
+        /// console's input; no answer, an empty line or the end of the input, is the dialog
+        /// timing out. The timeout's length, modality and image are not used here.
         /// </summary>
         public DialogResult Dialog(string text, string caption, object[] buttons, int timeout,
             bool isModal, string imagePath, DialogClosedCallback callback)
@@ -72,7 +74,9 @@ namespace Microsoft.MediaCenter
             Console.WriteLine(caption);
             Console.WriteLine(text);
             Console.WriteLine(string.Join(" ", buttons));
-            DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), Console.ReadLine(), true);
+            string answer = Console.ReadLine();
+            DialogResult result = string.IsNullOrEmpty(answer) ? DialogResult.Timeout
+                : (DialogResult)Enum.Parse(typeof(DialogResult), answer, true);
             if (callback != null)
                 callback(result);
             return result;
