@@ -35,11 +35,11 @@ namespace ScheduledRecordingMonitor
 
         public void Start()
         {
-            PorcessMain();
+            ProcessMain();
         }
 
 
-        private void PorcessMain()
+        private void ProcessMain()
         {
             EventSchedule eventSchedule = null;
             RegistryKey reg = null;
