@@ -54,7 +54,7 @@ namespace ScheduledRecordingMonitor
                 if (reg == null)
                     reg = Registry.CurrentUser.CreateSubKey("SOFTWARE\\CALREBEX\\ScheduleRecordingEvent");
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -64,7 +64,7 @@ namespace ScheduledRecordingMonitor
             {
                 eventSchedule = new EventSchedule();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 bFinished = false;
 
@@ -89,7 +89,7 @@ namespace ScheduledRecordingMonitor
                         regTv.Close();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     // If the TV-mode flag cannot be read, TV mode is treated as active and the
                     // schedule is still scanned.
@@ -122,7 +122,7 @@ namespace ScheduledRecordingMonitor
                                         // A new event gets its first entry only when the lowest
                                         // bit of its state is set; once an entry exists, every
                                         // later pass rewrites it whatever the state.
-                                        if (((int)ev.State & 0x1) == 0x1)
+                                        if ((nIntState & 0x1) == 0x1)
                                         {
                                             // The value is "state_start_end", with both times as
                                             // UTC FILETIME counts of 100-nanosecond ticks since
@@ -148,7 +148,7 @@ namespace ScheduledRecordingMonitor
                             }
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
 
                     }
