@@ -483,16 +483,13 @@ namespace BrimeTro
                 return;
             
             //delete the mail
-            int k = 10000;
-            Boolean j = true;
-
-            // Shows an OK/Cancel dialog with a 10000 timeout argument. The callback ignores the
-            // choice, and only the returned result decides whether deletion goes ahead.
+            // Shows a modal OK/Cancel dialog with a 10000 timeout argument. The callback ignores
+            // the choice, and only the returned result decides whether deletion goes ahead.
             DialogResult dialogResult =
                 MediaCenterEnvironment.Dialog(
                 Resources.DialogMessage, Resources.DialogCaption,
                 new object[] {DialogButtons.Ok, DialogButtons.Cancel},
-                k, j,
+                10000, true,
                 null, delegate(DialogResult choice)
                 {
                     return;
@@ -860,8 +857,6 @@ namespace BrimeTro
             int BS_count = -1;
             int CS_count = -1;
             int realDevIndex = 0;
-
-             string sCaption = Resources.DialogCaption;
 
             if (this.session != null)
             {
