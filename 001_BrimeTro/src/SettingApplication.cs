@@ -851,11 +851,11 @@ namespace BrimeTro
         {
             // Each array holds four calibration points of a level curve, in tenths, read from the
             // device's "setting" subkey.
-            int[] BSindex = new int[4];
-            int[] CSindex = new int[4];
+            int[] terrestrialPoints = new int[4];
+            int[] satellitePoints = new int[4];
             // The counters start at -1 so that the first pre-increment writes slot 0.
-            int BS_count = -1;
-            int CS_count = -1;
+            int terrestrialCount = -1;
+            int satelliteCount = -1;
             int realDevIndex = 0;
 
             if (this.session != null)
@@ -916,10 +916,10 @@ namespace BrimeTro
                                     string sep = ",";
                                     string scope;
                     
-                                    BSindex[0] = 0;
-                                    BSindex[1] = 0;
-                                    BSindex[2] = 0;
-                                    BSindex[3] = 0;
+                                    terrestrialPoints[0] = 0;
+                                    terrestrialPoints[1] = 0;
+                                    terrestrialPoints[2] = 0;
+                                    terrestrialPoints[3] = 0;
                                     scope = settingKey.GetValue("SensitivitySetting_T") as string;
 
                                     // The value is a comma-separated list of decimals, and each is
@@ -927,28 +927,28 @@ namespace BrimeTro
                                     // 45, 60.
                                     foreach (string s in scope.Split(sep.ToCharArray()))
                                     {
-                                        if(BS_count < 3)
+                                        if(terrestrialCount < 3)
                                         {
-                                            BS_count++;
+                                            terrestrialCount++;
                                             double d = System.Convert.ToDouble(s);
-                                            BSindex[BS_count] = 
+                                            terrestrialPoints[terrestrialCount] = 
                                                System.Convert.ToInt32(d * 10);
                                         }
                                     }
 
-                                    CSindex[0] = 0;
-                                    CSindex[1] = 0;
-                                    CSindex[2] = 0;
-                                    CSindex[3] = 0;
+                                    satellitePoints[0] = 0;
+                                    satellitePoints[1] = 0;
+                                    satellitePoints[2] = 0;
+                                    satellitePoints[3] = 0;
                                     scope = settingKey.GetValue("SensitivitySetting_S") as string;
 
                                     foreach (string s in scope.Split(sep.ToCharArray()))
                                     {
-                                        if(CS_count < 3)
+                                        if(satelliteCount < 3)
                                         {
-                                            CS_count++;
+                                            satelliteCount++;
                                             double d = System.Convert.ToDouble(s);
-                                            CSindex[CS_count] = 
+                                            satellitePoints[satelliteCount] = 
                                                     System.Convert.ToInt32(d * 10);
                                         }
                                     }
@@ -1132,21 +1132,21 @@ namespace BrimeTro
                                             // below point 3, with 55 as the cap. For example,
                                             // points {0,50,100,150} and level 25 give 25*24/50 =
                                             // 12.
-                                            if(LevelNum <= CSindex[1])
+                                            if(LevelNum <= satellitePoints[1])
                                             {
-                                                  LevelNum = (LevelNum - CSindex[0])*24;
-                                                  LevelNum = LevelNum/(CSindex[1]-CSindex[0]);
+                                                  LevelNum = (LevelNum - satellitePoints[0])*24;
+                                                  LevelNum = LevelNum/(satellitePoints[1]-satellitePoints[0]);
                                             }
-                                            else if(LevelNum <= CSindex[2])
+                                            else if(LevelNum <= satellitePoints[2])
                                             { 
-                                                  LevelNum = (LevelNum - CSindex[1])*14;
-                                                  LevelNum = LevelNum/(CSindex[2]-CSindex[1]);
+                                                  LevelNum = (LevelNum - satellitePoints[1])*14;
+                                                  LevelNum = LevelNum/(satellitePoints[2]-satellitePoints[1]);
                                                   LevelNum = LevelNum + 24;
                                             }
-                                            else if(LevelNum < CSindex[3])
+                                            else if(LevelNum < satellitePoints[3])
                                             {
-                                                  LevelNum = (LevelNum - CSindex[2])*17;
-                                                  LevelNum = LevelNum/(CSindex[3]-CSindex[2]);
+                                                  LevelNum = (LevelNum - satellitePoints[2])*17;
+                                                  LevelNum = LevelNum/(satellitePoints[3]-satellitePoints[2]);
                                                   LevelNum = LevelNum  + 38;
                                             }
                                             else 
@@ -1186,21 +1186,21 @@ namespace BrimeTro
                                         {
                                             // Same three-segment 0..55 mapping, using the
                                             // calibration points from SensitivitySetting_T.
-                                            if(LevelNum <= BSindex[1])
+                                            if(LevelNum <= terrestrialPoints[1])
                                             {
-                                                  LevelNum = (LevelNum - BSindex[0])*24;
-                                                  LevelNum = LevelNum/(BSindex[1]-BSindex[0]);
+                                                  LevelNum = (LevelNum - terrestrialPoints[0])*24;
+                                                  LevelNum = LevelNum/(terrestrialPoints[1]-terrestrialPoints[0]);
                                             }
-                                            else if(LevelNum <= BSindex[2])
+                                            else if(LevelNum <= terrestrialPoints[2])
                                             { 
-                                                  LevelNum = (LevelNum - BSindex[1])*14;
-                                                  LevelNum = LevelNum/(BSindex[2]-BSindex[1]);
+                                                  LevelNum = (LevelNum - terrestrialPoints[1])*14;
+                                                  LevelNum = LevelNum/(terrestrialPoints[2]-terrestrialPoints[1]);
                                                   LevelNum = LevelNum + 24;
                                             }
-                                            else if(LevelNum < BSindex[3])
+                                            else if(LevelNum < terrestrialPoints[3])
                                             {
-                                                  LevelNum = (LevelNum - BSindex[2])*17;
-                                                  LevelNum = LevelNum/(BSindex[3]-BSindex[2]);
+                                                  LevelNum = (LevelNum - terrestrialPoints[2])*17;
+                                                  LevelNum = LevelNum/(terrestrialPoints[3]-terrestrialPoints[2]);
                                                   LevelNum = LevelNum  + 38;
                                             }
                                             else 
