@@ -258,27 +258,27 @@ namespace BrimeTro
                 byte b = jis8input.Dequeue();
 
                 // Control Signs
-                if (b == 0x0f) // LS0
+                if (b == (byte)ControlCode.LS0)
                 {
                     GL = G0;
                 }
-                else if (b == 0x0e) // LS1
+                else if (b == (byte)ControlCode.LS1)
                 {
                     GL = G1;
                 }
-                else if (b == 0x19) // SS2
+                else if (b == (byte)ControlCode.SS2)
                 {
                     HandleSingleShift(G2);
                 }
-                else if (b == 0x1d) // SS3
+                else if (b == (byte)ControlCode.SS3)
                 {
                     HandleSingleShift(G3);
                 }
-                else if (b == 0x1b) // ESC
+                else if (b == (byte)ControlCode.ESC)
                 {
                     HandleESC();
                 }
-                else if (b == 0x0d) // CR
+                else if (b == (byte)ControlCode.APR) // CR
                 {
                     CharTable.Append(Environment.NewLine);
                 }
