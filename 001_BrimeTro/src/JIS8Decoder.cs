@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic; 
 using System.Linq; 
 using System.Text;
-using System.Globalization;
 
 namespace BrimeTro
 {
@@ -209,7 +208,6 @@ namespace BrimeTro
         {
             internal override void ProcessInput(byte b)
             {
-                string.Format(CultureInfo.InvariantCulture, "CharTable.ProcessInput: unhandled byte {0:x}", b);
             }
         }
         #endregion
@@ -296,11 +294,6 @@ namespace BrimeTro
                 else if (Enum.IsDefined(typeof(ControlCode), b))
                 {
                     IgnoreControlCommand((ControlCode)b);
-                    string.Format(CultureInfo.InvariantCulture, "JIS8Decoder.Decode: ignored control byte {0:x}", b);
-                }
-                else
-                {
-                    string.Format(CultureInfo.InvariantCulture, "JIS8Decoder.Decode: discarded unknown byte {0:x}", b);
                 }
             }
 
@@ -475,8 +468,6 @@ namespace BrimeTro
                     }
                 }
             }
-
-            string.Format(CultureInfo.InvariantCulture, "JIS8Decoder.HandleESC: failed to parse ESC sequence c0:{0:x} c1:{1:x} c2:{2:x} c3:{3:x}", c0, c1, c2, c3);
         }
 
         // Locking Shift
